@@ -32,7 +32,7 @@ namespace ZenriVel.Tray
                                  IWindowService windowService,
                                  IClipboardService clipboardService,
                                  JsonSettingsManager<TraySettings> traySettings,
-                                 IRallerexMediaPlayer mediaMgr)
+                                 ILorMediaPlayer mediaMgr)
         {
             // Holds the starting title until UpdateWindowTitle runs once bootstrap has produced a
             // controller.
@@ -142,7 +142,7 @@ namespace ZenriVel.Tray
             ShutdownViewModel = new ShutdownViewModel(_Logger, BootstrapController);
 
             // so show a one time beta message if there is one.
-            string? BetaMessage = CommonControls.WinActivation.RALLEREXActivation.Instance.GetBetaMessage();
+            string? BetaMessage = CommonControls.WinActivation.LORActivation.Instance.GetBetaMessage();
 
             // A null or empty message shows no dialog.
             if (!string.IsNullOrEmpty(BetaMessage))
@@ -183,8 +183,8 @@ namespace ZenriVel.Tray
             _Timer.Dispose();
 
             // if any errors occurred and we have a LogFactory, try to send the internal errors before shutting down
-            if (LogUtils.Instance.ErrorCount > 0 && Global.RALLEREXLogFactory is not null)
-                await LogTransmit.SendInternalErrors(Global.RALLEREXLogFactory);
+            if (LogUtils.Instance.ErrorCount > 0 && Global.LogFactory is not null)
+                await LogTransmit.SendInternalErrors(Global.LogFactory);
         }
 
         /// <summary>called from the main window before the window is closed, in case we need to prevent closing</summary>
@@ -290,7 +290,7 @@ namespace ZenriVel.Tray
 
         private readonly JsonSettingsManager<TraySettings> _TraySettings;
 
-        private readonly IRallerexMediaPlayer _MediaMgr;
+        private readonly ILorMediaPlayer _MediaMgr;
 
         private readonly MultimediaTimer _Timer;
 

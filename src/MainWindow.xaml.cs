@@ -25,7 +25,7 @@ namespace ZenriVel.Tray
             _cancellationTokenSource = new CancellationTokenSource();
 
             App app = (App)Application.Current;
-            _mediaPlayerManager = new(Dispatcher, app.RALLEREXActivation);
+            _mediaPlayerManager = new(Dispatcher, app.LORActivation);
             _mediaPlayerManager.MediaFailed += _mediaPlayerManager_MediaFailed;
 
             // This runs synchronously up to its first await, so the window is registered and
@@ -69,7 +69,7 @@ namespace ZenriVel.Tray
             }
             catch (Exception ex)
             {
-                DotNetShared.LogUtils.Instance.SendErrorToRALLEREX(_log, ex, "App window did not startup.");
+                DotNetShared.LogUtils.Instance.SendErrorToLOR(_log, ex, "App window did not startup.");
                 app.WindowService.ShowMessageBox(new ZenriVel.UI.Services.Windows.MessageBoxOptions()
                 {
                     Buttons = UI.Services.Windows.MessageBoxButton.OK,
@@ -98,7 +98,7 @@ namespace ZenriVel.Tray
             }
             catch (Exception ex)
             {
-                DotNetShared.LogUtils.Instance.SendErrorToRALLEREX(_log, ex, "AppShellViewModel did not shutdown.");
+                DotNetShared.LogUtils.Instance.SendErrorToLOR(_log, ex, "AppShellViewModel did not shutdown.");
             }
             finally
             {

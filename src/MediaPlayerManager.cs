@@ -158,7 +158,7 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
          // new window.
          if (currentMediaFile is not null)
          {
-            logger.LogInformation("MediaPlayer- Resubmitting last file to open -{mediafile}");
+            logger.LogInformation("MediaPlayer- Resubmitting last file to open -{mediafile}", currentMediaFile);
 
             OpenMediaFile(currentMediaFile);
          }

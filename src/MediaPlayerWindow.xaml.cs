@@ -436,7 +436,7 @@ namespace ZenriVel.Tray
 
         private void MediaElement_MediaOpened(object sender, RoutedEventArgs e)
         {
-            string duration = mediaElement.NaturalDuration.TimeSpan.ToString("c");
+            string duration = mediaElement.NaturalDuration.ToString();
             _logger.LogInformation($"{nameof(MediaElement_MediaOpened)}: {mediaElement.Source} length: {duration}");
             IsMediaOpened = true;
             // Length stays null when the media reports no time span, for example a stream of

@@ -31,11 +31,6 @@ public class ShowPlayer
 
     public PlayerLog Log { get; } = new();
 
-    public IReadOnlyList<Show> Shows
-    {
-        get { lock (_lock) return _shows; }
-    }
-
     /// <summary>loads the shows in the shows folder, each one active</summary>
     public IReadOnlyList<Show> LoadShows()
     {

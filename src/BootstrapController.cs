@@ -19,13 +19,10 @@ namespace ZenriVel.Tray
                                    ILorMediaPlayer mediaMgr,
                                    MultimediaTimer timer)
         {
-            AppService = appService;
             TraySettings = traySettings;
             Player = new ShowPlayer(mediaMgr, timer);
             MobileCloudController = new MobileCloudController(traySettings, new CloudConnection());
         }
-
-        public IAppService AppService { get; }
 
         public JsonSettingsManager<TraySettings> TraySettings { get; }
 

@@ -13,6 +13,9 @@ namespace ZenriVel.CommonControls
         {
             _grabbers[extension] = grabberType;
         }
+
+        /// <summary>whether a grabber is registered for the extension, that is, whether it is a video</summary>
+        public bool IsRegistered(string extension) => _grabbers.ContainsKey(extension);
     }
 }
 

@@ -11,8 +11,6 @@ namespace ZenriVel.Player;
 
 public class ShowPlayer
 {
-    private static readonly string[] VideoExtensions = [".avi", ".wmv", ".mp4", ".mpg", ".mpeg", ".mov", ".mkv"];
-
     private readonly ILorMediaPlayer _mediaPlayer;
     private readonly MultimediaTimer _timer;
     private readonly object _lock = new();
@@ -100,7 +98,7 @@ public class ShowPlayer
             }
             var path = Path.GetFullPath(item, Global.Path.Shows);
             _mediaPlayer.OpenMediaFile(path);
-            _mediaPlayer.IsWindowVisible = VideoExtensions.Contains(Path.GetExtension(path).ToLowerInvariant());
+            _mediaPlayer.IsWindowVisible = FrameGrabber.Instance.IsRegistered(Path.GetExtension(path));
             var result = await _mediaPlayer.PlayAsync(new MediaPlayArgs());
             if (result.ErrorMessage is not null)
             {

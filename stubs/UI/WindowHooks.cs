@@ -1,5 +1,5 @@
-// Stand-in for ZenriVel.UI's window-message hooks, the single-instance one and the device-change
-// one, and for its UI dispatcher holder.
+// Stand-in for ZenriVel.UI's session-ending message, its window-message hooks (the single-instance
+// one and the device-change one) and its UI dispatcher holder.
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;

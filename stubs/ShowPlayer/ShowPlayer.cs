@@ -72,7 +72,7 @@ public class ShowPlayer
                 }
                 var item = show.Items[show.Next];
                 // one media player: a media item waits until another show's media is done
-                if (!item.StartsWith("run ", StringComparison.OrdinalIgnoreCase))
+                if (!IsShellCommand(item))
                 {
                     if (_mediaShow is not null)
                         continue;
@@ -86,11 +86,13 @@ public class ShowPlayer
             _ = RunItemAsync(item);
     }
 
+    private static bool IsShellCommand(string item) => item.StartsWith("run ", StringComparison.OrdinalIgnoreCase);
+
     private async Task RunItemAsync(string item)
     {
         try
         {
-            if (item.StartsWith("run ", StringComparison.OrdinalIgnoreCase))
+            if (IsShellCommand(item))
             {
                 var command = item[4..].Trim().Split(' ', 2);
                 Events.OnRunShellCommand(new ShellCommandInfo(command[0], command.ElementAtOrDefault(1) ?? ""));
@@ -109,7 +111,7 @@ public class ShowPlayer
         catch (Exception ex)
         {
             Log.LogError($"Unable to play {item}: {ex.Message}", ex);
-            if (!item.StartsWith("run ", StringComparison.OrdinalIgnoreCase))
+            if (!IsShellCommand(item))
                 MediaDone();
         }
     }

@@ -33,11 +33,8 @@ public abstract class TrayTestBase : IDisposable
     protected AppShellViewModel NewShell() =>
         new(Log, App, Windows, new FakeClipboardService(), new JsonSettingsManager<TraySettings>(), Media);
 
-    protected static string WriteShow(string name, params string[] lines)
-    {
+    protected static void WriteShow(string name, params string[] lines) =>
         File.WriteAllLines(Path.Combine(Global.Path.Shows, name + ".txt"), lines);
-        return Path.Combine(Global.Path.Shows, name + ".txt");
-    }
 
     protected static void WaitFor(Func<bool> condition)
     {

@@ -39,7 +39,7 @@ public class TrayTests : TrayTestBase
     [Fact]
     public async Task Shows_play_their_media_in_turn_and_end_when_done()
     {
-        var alpha = WriteShow("Alpha", "alpha.mp3");
+        WriteShow("Alpha", "alpha.mp3");
         WriteShow("Beta", "beta.mp3");
         var shell = NewShell();
         await shell.StartupAsync(CancellationToken.None);
@@ -53,8 +53,7 @@ public class TrayTests : TrayTestBase
         Media.End();
         WaitFor(() => main.ActiveShowCount == 0);
 
-        var folder = Path.GetDirectoryName(alpha)!;
-        Assert.Equal([Path.Combine(folder, "alpha.mp3"), Path.Combine(folder, "beta.mp3")], Media.Played);
+        Assert.Equal([Path.Combine(Global.Path.Shows, "alpha.mp3"), Path.Combine(Global.Path.Shows, "beta.mp3")], Media.Played);
         await shell.ShutdownAsync();
     }
 

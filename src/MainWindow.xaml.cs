@@ -69,6 +69,9 @@ namespace ZenriVel.Tray
             }
             catch (Exception ex)
             {
+                // A failure before the first await lands here inside the constructor; yield so the
+                // window closes only once the constructor has set the startup and close tasks.
+                await Task.Yield();
                 DotNetShared.LogUtils.Instance.SendErrorToLOR(_log, ex, "App window did not startup.");
                 app.WindowService.ShowMessageBox(new ZenriVel.UI.Services.Windows.MessageBoxOptions()
                 {

@@ -137,8 +137,11 @@ namespace ZenriVel.Tray
                         {
                             mediaElement.SpeedRatio = _speedRatio;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            LogUtils.Instance.SendErrorToLOR(_logger, ex, "Unable to set the playback speed");
+                            // The stored ratio goes back to the speed the element still plays at.
+                            _speedRatio = mediaElement.SpeedRatio;
                         }
                     });
                 }

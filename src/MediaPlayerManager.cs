@@ -224,10 +224,12 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
       mre.Wait();
 
       // Remembered until the open task finishes, whether it succeeds or fails, so a close in
-      // between can resubmit it.
+      // between can resubmit it. Once the window is replaced, its task leaves the field to the
+      // open resubmitted to the new window.
       mediaFileToOpen = mediaFilepath;
 
-      window.OpenMediaFile(mediaFilepath).ContinueWith(a => mediaFileToOpen = null);
+      var openWindow = window;
+      openWindow?.OpenMediaFile(mediaFilepath).ContinueWith(a => { if (openWindow == window) mediaFileToOpen = null; });
    }
 
    public void CheckMediaFile()
@@ -241,7 +243,7 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
          return Task.FromResult(MediaPlayFailed);
 
       mre.Wait();
-      return window.PlayAsync(args);
+      return window?.PlayAsync(args) ?? Task.FromResult(MediaPlayFailed);
    }
 
    public MediaPlayResult Play(MediaPlayArgs args)
@@ -250,7 +252,7 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
          return MediaPlayFailed;
 
       mre.Wait();
-      return window.Play(args);
+      return window?.Play(args) ?? MediaPlayFailed;
    }
 
    public Task StopAsync()
@@ -259,7 +261,7 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
          return Task.CompletedTask;
 
       mre.Wait();
-      return window.StopAsync();
+      return window?.StopAsync() ?? Task.CompletedTask;
    }
 
    public Task PauseAsync()
@@ -268,7 +270,7 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
          return Task.CompletedTask;
 
       mre.Wait();
-      return window.PauseAsync();
+      return window?.PauseAsync() ?? Task.CompletedTask;
    }
 
    public Task ResumeAsync()
@@ -277,7 +279,7 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
          return Task.CompletedTask;
 
       mre.Wait();
-      return window.ResumeAsync();
+      return window?.ResumeAsync() ?? Task.CompletedTask;
    }
 
    public void Dispose()

@@ -42,12 +42,7 @@ namespace ZenriVel.Tray
             this.AppShellViewModel?.BootstrapController?.PlayerLog.LogError(Properties.Resources.ErrorSendingAudio + a.ErrorException.Message, null);
         }
 
-        private AppShellViewModel? _AppShellViewModel;
-        public AppShellViewModel? AppShellViewModel
-        {
-            get => _AppShellViewModel;
-            private set => _AppShellViewModel = value;
-        }
+        public AppShellViewModel? AppShellViewModel { get; private set; }
 
         private async Task StartupAsync()
         {
@@ -106,7 +101,7 @@ namespace ZenriVel.Tray
             finally
             {
                 // In finally so the program exits even when startup or shutdown throws.
-                System.Windows.Application.Current.Shutdown();
+                Application.Current.Shutdown();
             }
         }
 
@@ -119,8 +114,7 @@ namespace ZenriVel.Tray
 
             App app = (App)Application.Current;
 
-            MainWindow mainWindow = this;
-            var mainViewModel = mainWindow.AppShellViewModel?.MainViewModel;
+            var mainViewModel = this.AppShellViewModel?.MainViewModel;
 
             if (mainViewModel != null && mainViewModel.ActiveShowCount > 0 && !mainViewModel.PlayerDisabled)
             {

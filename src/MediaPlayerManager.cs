@@ -67,8 +67,7 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
    {
       if (!dispatcher.CheckAccess())
       {
-         MediaPlayerWindow? method() => CreateMediaPlayerWindow();
-         return dispatcher.Invoke(method);
+         return dispatcher.Invoke(CreateMediaPlayerWindow);
       }
 
       App app = (App)Application.Current;
@@ -116,7 +115,7 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
       {
          // Only this COM error code makes the loss permanent: the window reference is cleared, so
          // every later call sees no player and returns early.
-         if ((lastError.ErrorException.GetBaseException() as COMException) is COMException cex
+         if (lastError.ErrorException.GetBaseException() is COMException cex
             && cex.ErrorCode == unchecked((int)0x88980507))
          {
             this.window = null;

@@ -142,15 +142,15 @@ namespace ZenriVel.Tray
             ShutdownViewModel = new ShutdownViewModel(_Logger, BootstrapController);
 
             // so show a one time beta message if there is one.
-            string? BetaMessage = CommonControls.WinActivation.LORActivation.Instance.GetBetaMessage();
+            string? betaMessage = CommonControls.WinActivation.LORActivation.Instance.GetBetaMessage();
 
             // A null or empty message shows no dialog.
-            if (!string.IsNullOrEmpty(BetaMessage))
+            if (!string.IsNullOrEmpty(betaMessage))
             _WindowService.ShowMessageBox(new MessageBoxOptions()
             {
                 Buttons = MessageBoxButton.OK,
                 Caption = "Beta Period Change",
-                Message = BetaMessage
+                Message = betaMessage
             });
 
             // handle shell commands from the player

@@ -24,12 +24,12 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
    private readonly Dispatcher dispatcher;
 
    private readonly ManualResetEventSlim mre = new(true);
-   private bool IsProgramClosing;
+   private bool isProgramClosing;
    private readonly ILORActivation activation;
 
    private string? mediaFileToOpen = null;
 
-   MediaPlayResult MediaPlayFailed = new(null, new Exception());
+   MediaPlayResult mediaPlayFailed = new(null, new Exception());
    public MediaPlayerManager(Dispatcher dispatcher, ILORActivation activation)
    {
       logger = Global.LogFactory.CreateLogger<MediaPlayerManager>();
@@ -50,10 +50,10 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
    /// </summary>
    public void ProgramClose()
    {
-      if (IsProgramClosing)
+      if (isProgramClosing)
          return;
 
-      IsProgramClosing = true;
+      isProgramClosing = true;
 
       window?.StopSync();
       window?.Close();
@@ -119,10 +119,10 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
             && cex.ErrorCode == unchecked((int)0x88980507))
          {
             this.window = null;
-            string error_msg = lastError.ErrorException.Message;
+            string errorMessage = lastError.ErrorException.Message;
             // Replaces the generic failure result so later Play and PlayAsync calls report this
             // error's message instead of an empty exception.
-            MediaPlayFailed = new MediaPlayResult(error_msg, new InvalidOperationException(error_msg));
+            mediaPlayFailed = new MediaPlayResult(errorMessage, new InvalidOperationException(errorMessage));
             MediaFailed?.Invoke(this, lastError);
 
             return;
@@ -131,7 +131,7 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
 
       // Rebuilds only when the closed window is still the current one and the program is not
       // shutting down, so ProgramClose and stale windows never spawn a replacement.
-      if (window == this.window && !IsProgramClosing)
+      if (window == this.window && !isProgramClosing)
       {
          logger.LogInformation("MediaPlayer- Closing current MediaPlayerWindow");
          // While reset, the public playback methods block in Wait until the replacement window
@@ -239,19 +239,19 @@ public class MediaPlayerManager : ILorMediaPlayer, IDisposable
    public Task<MediaPlayResult> PlayAsync(MediaPlayArgs args)
    {
       if (window is null)
-         return Task.FromResult(MediaPlayFailed);
+         return Task.FromResult(mediaPlayFailed);
 
       mre.Wait();
-      return window?.PlayAsync(args) ?? Task.FromResult(MediaPlayFailed);
+      return window?.PlayAsync(args) ?? Task.FromResult(mediaPlayFailed);
    }
 
    public MediaPlayResult Play(MediaPlayArgs args)
    {
       if (window is null)
-         return MediaPlayFailed;
+         return mediaPlayFailed;
 
       mre.Wait();
-      return window?.Play(args) ?? MediaPlayFailed;
+      return window?.Play(args) ?? mediaPlayFailed;
    }
 
    public Task StopAsync()
